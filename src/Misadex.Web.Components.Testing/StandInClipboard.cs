@@ -71,7 +71,7 @@ public sealed class StandInClipboard
     /// call's second argument.
     /// </summary>
     private sealed class CopyText(StandInClipboard clipboard) : JSRuntimeInvocationHandlerBase<string>(
-        invocation => invocation.Identifier == "copyText")
+        invocation => invocation.Identifier == "copyText", isCatchAllHandler: false)
     {
         protected override Task<string> HandleAsync(JSRuntimeInvocation invocation)
         {
