@@ -73,9 +73,11 @@ public static class ShownAndEdited
     private static string FirstDifference(IReadOnlyList<FieldPlace> shown, IReadOnlyList<FieldPlace> edited)
     {
         var start = 0;
-        // Leading rows are skipped up to the first one that matches shown's first place. That way
-        // a row which is really a shown field is not skipped as if it were an added one.
-        while (start < edited.Count && edited[start].Row && (shown.Count == 0 || !Matches(shown[0], edited[start])))
+        // Leading rows are skipped up to the first one that is shown's first place, the same kind
+        // under the same name. That way a row which is really a shown field, or a section that
+        // differs inside, is not skipped as if it were an added one.
+        while (start < edited.Count && edited[start].Row && (shown.Count == 0
+            || !(shown[0].Kind == edited[start].Kind && string.Equals(shown[0].Name, edited[start].Name, StringComparison.Ordinal))))
         {
             start++; // a row of its own, first or last is the one thing an edit may put first
         }
