@@ -65,10 +65,10 @@ public static class EditedRecordMembers
     /// <summary>The paths at which what was read and what is edited share a line of <paramref name="list"/>, or a section or list within a line, compared position by position, and the same for the lines nested within those.</summary>
     private static IEnumerable<string> SharedLines(object? read, object? current, LinesListed list, IReadOnlyList<LinesListed> all)
     {
-        // Within a line, read and current are the line objects, so only the name after the last
-        // dot is looked up: "Lines[].Parts" reads "Parts".
-        if (SectionAt(read, list.Path[(list.Path.LastIndexOf('.') + 1)..]) is not System.Collections.IList before
-            || SectionAt(current, list.Path[(list.Path.LastIndexOf('.') + 1)..]) is not System.Collections.IList now)
+        // Within a line, read and current are the line objects, so only the path after the last
+        // "[]." is looked up: "Lines[].Parts" reads "Parts", and "Address.Lines" is read whole.
+        if (SectionAt(read, list.Path.Split("[].")[^1]) is not System.Collections.IList before
+            || SectionAt(current, list.Path.Split("[].")[^1]) is not System.Collections.IList now)
             yield break;
         // Only positions both sides hold are compared: with 3 read and 5 edited lines, that is
         // positions 0 to 2.
@@ -91,7 +91,7 @@ public static class EditedRecordMembers
                 // under "Lines". Deeper lists are reached by the recursion.
                 foreach (LinesListed nested in all.Where((each) => each.Path.StartsWith(list.Path + "[].", StringComparison.Ordinal)
                     && !each.Path[(list.Path.Length + 3)..].Contains(
-                        '.', StringComparison.Ordinal)))
+                        "[].", StringComparison.Ordinal)))
                     foreach (string path in SharedLines(readLine, editedLine, nested, all))
                         yield return path;
             }

@@ -19,6 +19,7 @@ public sealed class EditedRecordTests
     [InlineData("no such member", "Nickname")]
     [InlineData("settable members of its own", "Address")]
     [InlineData("shallow copy", "Lines[]")]
+    [InlineData("a section's lines shared", "Address.Lines[]")]
     [InlineData("no setter", "Memo")]
     [InlineData("a line's member with no setter", "Lines[].Amount")]
     public void AFaultInTheListingFailsNamingTheMember(string fault, string member)
@@ -33,6 +34,7 @@ public sealed class EditedRecordTests
                 .Ignore(nameof(Order.Customer), nameof(Order.Memo), nameof(Order.Lines)),
             "shallow copy" => Record(read, new Order { Customer = read.Customer, Address = read.Address.Copy(), Lines = [.. read.Lines] })
                 .Ignore(nameof(Order.Memo)),
+            "a section's lines shared" => Record(read, read.Copy(sharingAddressLines: true)).Ignore(nameof(Order.Memo)),
             "no setter" => Record(read, read.Copy()).Member(nameof(Order.Memo), (order) => order.Memo),
             _ => Record(read, read.Copy(), amountSettable: false).Ignore(nameof(Order.Memo)),
         };
@@ -73,6 +75,8 @@ public sealed class EditedRecordTests
             .Member(nameof(Order.Customer), (order) => order.Customer, (order, value) => order.Customer = value)
             .Member("Address.Street", (order) => order.Address.Street, (order, value) => order.Address.Street = value)
             .Member("Address.Town", (order) => order.Address.Town, (order, value) => order.Address.Town = value)
+            .Lines("Address.Lines", (order) => order.Address.Lines, (line) => line
+                .Member(nameof(AddressLine.Text), (each) => each.Text, (each, value) => each.Text = value))
             .Derived(nameof(Order.Total), (order) => order.Total)
             .Lines(nameof(Order.Lines), (order) => order.Lines, (line) => line
                 .Member(nameof(OrderLine.Item), (each) => each.Item, (each, value) => each.Item = value)
@@ -96,14 +100,14 @@ public sealed class EditedRecordTests
         public static Order Read() => new()
         {
             Customer = "Ada Lovelace",
-            Address = new() { Street = "St James's Square", Town = "London" },
+            Address = new() { Street = "St James's Square", Town = "London", Lines = [new() { Text = "No. 12" }] },
             Lines = [new() { Item = "Engine", Amount = 2m, Parts = [new() { Name = "Wheel" }] }],
         };
 
-        public Order Copy() => new()
+        public Order Copy(bool sharingAddressLines = false) => new()
         {
             Customer = Customer,
-            Address = Address.Copy(),
+            Address = Address.Copy(sharingAddressLines),
             Memo = Memo,
             Lines = [.. Lines.Select((line) => new OrderLine
             {
@@ -121,7 +125,19 @@ public sealed class EditedRecordTests
 
         public string Town { get; set; } = string.Empty;
 
-        public Address Copy() => new() { Street = Street, Town = Town };
+        public List<AddressLine> Lines { get; set; } = [];
+
+        public Address Copy(bool sharingLines = false) => new()
+        {
+            Street = Street,
+            Town = Town,
+            Lines = sharingLines ? [.. Lines] : [.. Lines.Select((line) => new AddressLine { Text = line.Text })],
+        };
+    }
+
+    public sealed class AddressLine
+    {
+        public string Text { get; set; } = string.Empty;
     }
 
     public sealed class OrderLine
