@@ -1,11 +1,8 @@
-using AngleSharp.Dom;
+using System.Globalization;
 using Bunit;
-using Misadex.Web.Components.Controls;
-using Misadex.Web.Components.Fields;
 using Misadex.Web.Components.Localization;
 using Misadex.Web.Components.Shell;
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
@@ -56,24 +53,24 @@ public abstract class ComponentTest : BunitContext, IAsyncLifetime
     {
         ArgumentNullException.ThrowIfNull(language);
         ArgumentException.ThrowIfNullOrWhiteSpace(formatCulture);
-        InterfaceLanguageIs(language, System.Globalization.CultureInfo.GetCultureInfo(formatCulture));
+        InterfaceLanguageIs(language, CultureInfo.GetCultureInfo(formatCulture));
     }
 
-    protected static void InterfaceLanguageIs(InterfaceLanguage language, System.Globalization.CultureInfo formatCulture)
+    protected static void InterfaceLanguageIs(InterfaceLanguage language, CultureInfo formatCulture)
     {
         ArgumentNullException.ThrowIfNull(language);
         ArgumentNullException.ThrowIfNull(formatCulture);
         // Formatting follows formatCulture, and resource lookup follows the language's own
         // culture. Both set the current thread's cultures.
-        System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.ReadOnly(formatCulture);
-        System.Globalization.CultureInfo.CurrentUICulture = System.Globalization.CultureInfo.GetCultureInfo(language.Culture);
+        CultureInfo.CurrentCulture = CultureInfo.ReadOnly(formatCulture);
+        CultureInfo.CurrentUICulture = CultureInfo.GetCultureInfo(language.Culture);
     }
 
     /// <summary>Renders <typeparamref name="TComponent"/> as the child content of the application shell.</summary>
     protected IRenderedComponent<ApplicationShell> RenderInShell<TComponent>(Action<ComponentParameterCollectionBuilder<TComponent>>? parameters = null)
         where TComponent : IComponent => Render<ApplicationShell>(shell => shell
         .Add(p => p.ApplicationName, "Application")
-        .Add(p => p.ApplicationControls, (RenderFragment)(_ => { }))
+        .Add(p => p.ApplicationControls, _ => { })
         .AddChildContent(parameters));
 
     Task IAsyncLifetime.InitializeAsync()

@@ -1,4 +1,3 @@
-using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Misadex.Web.Components.Fields;
@@ -176,7 +175,7 @@ public static class EditedRecordMembers
     private static IEnumerable<(string Name, Type Type, bool Settable)> Members(Type input)
     {
         foreach (PropertyInfo property in input.GetProperties(Public))
-            if (property.GetIndexParameters().Length is 0 && property.GetMethod is { IsPublic: true } get)
+            if (property.GetIndexParameters().Length is 0 && property.GetMethod is { IsPublic: true })
                 yield return (property.Name, property.PropertyType,
                     property.SetMethod is { IsPublic: true } set && !IsInit(set));
         foreach (FieldInfo field in input.GetFields(Public))
@@ -185,5 +184,5 @@ public static class EditedRecordMembers
 
     /// <summary>Whether a setter is <c>init</c>-only, marked with <see cref="IsExternalInit"/> among its return parameter's required custom modifiers.</summary>
     private static bool IsInit(MethodInfo setter) => setter.ReturnParameter
-        .GetRequiredCustomModifiers().Contains(typeof(System.Runtime.CompilerServices.IsExternalInit));
+        .GetRequiredCustomModifiers().Contains(typeof(IsExternalInit));
 }
