@@ -121,9 +121,9 @@ public static class Presses
 
         // The lookup sits inside the dispatch, so each retry searches the markup produced by the
         // render that preceded it.
-        Dispatch(@where, () =>
+        Dispatch(where, () =>
         {
-            var open = @where.FindAll(question);
+            var open = where.FindAll(question);
             // When no dialog is open this does nothing. That lets Answer call it after a press
             // whose handler already closed the dialog.
             if (open.Count > 0)

@@ -59,11 +59,11 @@ public sealed class StandInClipboard
     {
         given.Add(value);
         // Holds changes only on a taken write. A refused write leaves the earlier value in place.
-        if (this.answer == "copied")
+        if (answer == "copied")
         {
-            this.Holds = value; // what the browser's clipboard took
+            Holds = value; // what the browser's clipboard took
         }
-        return this.answer;
+        return answer;
     }
 
     /// <summary>
