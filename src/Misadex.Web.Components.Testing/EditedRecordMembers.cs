@@ -34,18 +34,18 @@ public static class EditedRecordMembers
 
         // Lists outside any line count as listed, so the type's list members are not reported as
         // missing.
-        IEnumerable<string> sections = lines
+        IEnumerable<string> lists = lines
             .Where((list) => !list.Path.Contains('[', StringComparison.Ordinal)).Select((list) => list.Path);
-        List<string> declared = [];
+        List<string> sections = [];
         // Derived members are left out of what is compared, so their types are not checked for
         // settable members.
         IReadOnlyList<string> compared = [.. edited.Members.Except(edited.DerivedMembers)];
         Listed(typeof(TInput), typeof(TInput).Name, compared,
-            [.. compared, .. edited.Ignored, .. sections],
-            declared, sections);
+            [.. compared, .. edited.Ignored, .. lists],
+            sections, lists);
 
         // A section is shared only when both sides hold the same non-null object at its path.
-        string[] overlap = [.. declared.Concat(sections)
+        string[] overlap = [.. sections.Concat(lists)
             .Where((path) => SectionAt(edited.Read, path) is { } read && ReferenceEquals(read, SectionAt(edited.Current, path))),
             .. lines.Where((list) => !list.Path.Contains('[', StringComparison.Ordinal))
                 .SelectMany((list) => SharedLines(edited.Read, edited.Current, list, lines))];
@@ -79,11 +79,11 @@ public static class EditedRecordMembers
                 yield return list.Path + "[]";
             else
             {
-                List<string> derived = [];
-                // Bindable is lazy. ToArray runs it only so that it fills derived with the line
-                // type's sections, and without it derived stays empty.
-                _ = Bindable(list.LineType, string.Empty, list.Members.Concat(list.Ignored).ToHashSet(StringComparer.Ordinal), derived).ToArray();
-                foreach (string name in derived.Concat(list.Lists))
+                List<string> sections = [];
+                // Bindable is lazy. ToArray runs it only so that it fills sections with the line
+                // type's sections; without it the list stays empty.
+                _ = Bindable(list.LineType, string.Empty, list.Members.Concat(list.Ignored).ToHashSet(StringComparer.Ordinal), sections).ToArray();
+                foreach (string name in sections.Concat(list.Lists))
                     if (SectionAt(readLine, name) is { } r && ReferenceEquals(r, SectionAt(editedLine, name)))
                         yield return list.Path + $"[].{name}";
                 // This takes only lists exactly one level below this one, such as "Lines[].Parts"
@@ -103,7 +103,7 @@ public static class EditedRecordMembers
     {
         HashSet<string> listed = new(listedNames, StringComparer.Ordinal);
         // Bindable adds each section it descends into to sections while this set is built, which
-        // is before declared is read.
+        // is before the caller reads sections.
         HashSet<string> bindable = new(Bindable(type, string.Empty, listed, sections), StringComparer.Ordinal);
         string[] missing = [.. bindable.Except(listed).Order(StringComparer.Ordinal)];
         // A listed name that is a list the type has is not bindable itself, but it is not extra
@@ -112,7 +112,7 @@ public static class EditedRecordMembers
         Assert.True(missing.Length is 0, $"{label} has members a field can change that are neither compared nor ignored: {string.Join(", ", missing)}. List each with Member, or name it with Ignore.");
         Assert.True(extra.Length is 0, $"{label} has no member a field can change by the names {string.Join(", ", extra)}.");
 
-        // nullable — a name the type has none of is the failure above, not a member its own settable members can change
+        // A name the type has no member by is the failure above, not a member whose own members can be set.
         string[] shared = [.. compared.Where((name) => MemberType(type, name) is { } member && HasSettableMembers(member))];
         Assert.True(shared.Length is 0,
             $"{label} compares members whose own members can be set: {string.Join(", ", shared)}. A field bound into one of those changes what was read with it, so nothing is said to have changed. Make the member's type immutable and replace it whole, or move its members onto the input.");
