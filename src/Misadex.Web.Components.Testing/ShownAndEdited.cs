@@ -28,14 +28,14 @@ public static class ShownAndEdited
 
         // The panel's note is answered first, because a note that comes or goes moves every
         // field beneath it.
-        var note = shown.FromPanel && edited.FromPanel && !string.Equals(shown.PanelNote, edited.PanelNote, StringComparison.Ordinal)
+        var problem = shown.FromPanel && edited.FromPanel && !string.Equals(shown.PanelNote, edited.PanelNote, StringComparison.Ordinal)
             ? $"the panel's note is {Quoted(shown.PanelNote)} while shown and {Quoted(edited.PanelNote)} while edited, " +
                 "and a note that comes or goes moves every field beneath it."
             : Problem(shown.Places, edited.Places);
 
         Xunit.Assert.True(
-            note is null,
-            $"Edit moves fields: {note}{Environment.NewLine}" +
+            problem is null,
+            $"Edit moves fields: {problem}{Environment.NewLine}" +
             $"A record shown and edited holds the same fields in the same order. A field with no value is an en dash, not left out; a value that cannot be edited stays shown while the rest is edited; a field that is only edited takes a row of its own (FieldWidth.Full), first or last in the area (Design Manual §6, Fields).{Environment.NewLine}" +
             $"Shown:{Environment.NewLine}{shown}{Environment.NewLine}" +
             $"Edited:{Environment.NewLine}{edited}");
@@ -54,12 +54,12 @@ public static class ShownAndEdited
         // Every offset at which shown could sit inside edited is tried. For example, with 3 shown
         // and 5 edited places, offsets 0 to 2 are tried. Whatever lies outside the window must all
         // be rows.
-        for (var place = 0; place + shown.Count <= edited.Count; place++)
+        for (var offset = 0; offset + shown.Count <= edited.Count; offset++)
         {
             // This is the edited places before the window and after it, which are the only places
             // an edit may add.
-            var outside = edited.Take(place).Concat(edited.Skip(place + shown.Count));
-            if (outside.All(p => p.Row) && shown.Zip(edited.Skip(place)).All(pair => Matches(pair.First, pair.Second)))
+            var outside = edited.Take(offset).Concat(edited.Skip(offset + shown.Count));
+            if (outside.All(p => p.Row) && shown.Zip(edited.Skip(offset)).All(pair => Matches(pair.First, pair.Second)))
             {
                 return null; // the edited areas added are rows of their own
             }

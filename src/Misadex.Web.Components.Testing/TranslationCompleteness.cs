@@ -24,14 +24,14 @@ public static class TranslationCompleteness
         ArgumentNullException.ThrowIfNull(languages);
         // The neutral language's entries are the reference set, and every other language is
         // compared against them.
-        var english = EntriesIn(family, assembly, neutral, neutral);
+        var reference = EntriesIn(family, assembly, neutral, neutral);
         foreach (var language in languages)
         {
             var translated = EntriesIn(family, assembly, language, neutral);
             // Keys are ordered so the message lists the same keys in the same order from run to
             // run.
-            var missing = english.Keys.Except(translated.Keys).Order().ToArray();
-            var extras = translated.Keys.Except(english.Keys).Order().ToArray();
+            var missing = reference.Keys.Except(translated.Keys).Order().ToArray();
+            var extras = translated.Keys.Except(reference.Keys).Order().ToArray();
 
             // Missing keys are asserted before extra ones, so a language that has both problems
             // reports its missing keys first.
