@@ -31,7 +31,7 @@ public sealed class FieldPlaces
     /// <summary>How many elements in the area are marked <c>field--edited</c>.</summary>
     public int EditedFields { get; }
 
-    /// <summary>the places an element's markup gives its fields — the <paramref name="element"/> being the view's <c>`.field-area`</c>, or an <see cref="EditablePanel"/>'s <c>`.panel`</c>.</summary>
+    /// <summary>the places an element's markup gives its fields — the <paramref name="element"/> being the view's <c>.field-area</c>, or an <see cref="EditablePanel"/>'s <c>.panel</c>.</summary>
     public static FieldPlaces Of(IElement element)
     {
         ArgumentNullException.ThrowIfNull(element);
@@ -124,8 +124,8 @@ public sealed class FieldPlaces
 }
 
 /// <summary>
-/// What one place in an area's data entry form is, as the places are compared: a «Field.cs» page,
-/// a «FieldGroup.cs», a «FormSection.cs», an «Area.cs», or something else, with the field's name
+/// What one place in an area's data entry form is, as the places are compared: a <c>Field</c>,
+/// a <c>FieldGroup</c>, a <c>FormSection</c>, a <c>FieldArea</c>, or something else, with the field's name
 /// or the place's title where it has them, whether the place runs across the row, and the places
 /// inside it, in the order they read. Design Manual §6, Fields.
 /// </summary>
@@ -169,16 +169,16 @@ public sealed record FieldPlace(FieldPlaceKind Kind, string? Name, bool Row, IRe
 /// <summary>What kind a <see cref="FieldPlace"/> is.</summary>
 public enum FieldPlaceKind
 {
-    /// <summary>A «Field.cs» page.</summary>
+    /// <summary>A <c>Field</c>.</summary>
     Field,
 
-    /// <summary>A «FieldGroup.cs».</summary>
+    /// <summary>A <c>FieldGroup</c>.</summary>
     Group,
 
-    /// <summary>A «FormSection.cs».</summary>
+    /// <summary>A <c>FormSection</c>.</summary>
     Section,
 
-    /// <summary>An «Area.cs».</summary>
+    /// <summary>A <c>FieldArea</c>.</summary>
     Area,
 
     /// <summary>Something else an area lays out.</summary>
