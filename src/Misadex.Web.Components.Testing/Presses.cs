@@ -33,8 +33,8 @@ public static class Presses
     /// rendered then, not an instance the render replaced.
     /// </param>
     /// <param name="timeout">
-    /// How long to keep checking for it; bUnit's default, one second, when null. The test fails
-    /// if the element is not found within it.
+    /// How long to keep checking for it; the context's default, five seconds in a ComponentTest,
+    /// when null. The test fails if the element is not found within it.
     /// </param>
     public static void Press<TComponent>(this IRenderedComponent<TComponent> where, Func<IElement> element, TimeSpan? timeout = default)
         where TComponent : IComponent
@@ -89,8 +89,8 @@ public static class Presses
     /// </param>
     /// <param name="question">The selector of the question's dialog; every open question, by default.</param>
     /// <param name="timeout">
-    /// How long to keep checking for the button; bUnit's default, one second, when null. The test
-    /// fails if no such button is found within it.
+    /// How long to keep checking for the button; the context's default, five seconds in a
+    /// ComponentTest, when null. The test fails if no such button is found within it.
     /// </param>
     public static void Answer<TComponent>(
         this IRenderedComponent<TComponent> where, string answer, string question = Question, TimeSpan? timeout = default)
